@@ -331,15 +331,15 @@ namespace BackupRestoreAlignDataWizard
                 {
                     if (drive.IsReady && drive.VolumeLabel.Equals("CAL_BACKUP"))
                     {
-                        // The trailing backslash matters: the path box is built by plain
+                        // The trailing separator matters: the path box is built by plain
                         // concatenation with the file name.
-                        return Path.Combine(drive.RootDirectory.FullName, @"AlignmentBackups\");
+                        return Path.Combine(drive.RootDirectory.FullName, "AlignmentBackups" + Path.DirectorySeparatorChar);
                     }
                 }
             }
             // not anywhere else, so the alignment data goes in the user's My Documents
             string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            return Path.Combine(desktopPath, @"AlignmentBackups\");
+            return Path.Combine(desktopPath, "AlignmentBackups" + Path.DirectorySeparatorChar);
         }
 
         private void SetFileDialogProperties()
