@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using Agilent.SA.Utils;
 
@@ -12,14 +13,21 @@ namespace Agilent.SA.Utility
         {
             foreach (Process p in Process.GetProcesses())
             {
-                // Matched the same way as the wizard finds it running.
-                if (p.ProcessName.Contains(LauncherUtils.ApplicationName))
+                try
                 {
-                    p.Kill();
-                    if (waitForExit)
+                    // Matched the same way as the wizard finds it running.
+                    if (p.ProcessName.Contains(LauncherUtils.ApplicationName))
                     {
-                        p.WaitForExit();
+                        p.Kill();
+                        if (waitForExit)
+                        {
+                            p.WaitForExit();
+                        }
                     }
+                }
+                catch (InvalidOperationException)
+                {
+                    // It exited while the list was read.
                 }
             }
         }

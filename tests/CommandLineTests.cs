@@ -1,0 +1,60 @@
+using System.IO;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("instrument")]
+    public class CommandLineTests
+    {
+        private readonly StandIns _standIns;
+
+        public CommandLineTests(StandIns standIns)
+        {
+            _standIns = standIns;
+            // Each test starts with the instrument application not running.
+            StandIns.EndXsa();
+        }
+
+        [Fact]
+        public void AnyOtherNumberOfArgumentsPrintsTheUsageLines()
+        {
+            string output;
+            Assert.Equal(0, StandIns.RunProgram(out output, "help"));
+            string[] lines = output.Trim().Split('\n');
+            Assert.Equal(3, lines.Length);
+            Assert.StartsWith("Usage:", lines[0]);
+        }
+
+        [Fact]
+        public void BackupAndRestoreEndTheRunningApplicationAndStartItAgain()
+        {
+            string file = Path.Combine(_standIns.Work, "scripted", "cal.bak");
+            _standIns.SetData(StandIns.Serial, "align data A");
+            string output;
+            using (System.Diagnostics.Process xsa = StandIns.StartXsa())
+            {
+                Assert.True(StandIns.RunProgram(out output, "backup", file) == 0, output);
+                Assert.True(xsa.HasExited);
+            }
+            Assert.Single(StandIns.RunningXsa());
+            Assert.Contains("align data A", File.ReadAllText(file));
+            Assert.Contains(StandIns.Serial, File.ReadAllText(file + ".xml"));
+
+            _standIns.SetData(StandIns.Serial, "align data B");
+            Assert.True(StandIns.RunProgram(out output, "restore", file) == 0, output);
+            Assert.Equal("BoxSerialNumber=" + StandIns.Serial + "\nalign data A", File.ReadAllText(_standIns.DataFile));
+            Assert.Single(StandIns.RunningXsa());
+            StandIns.EndXsa();
+        }
+
+        [Fact]
+        public void RestoreOfAFileThatIsNoBackupIsLoggedAndFails()
+        {
+            string file = Path.Combine(_standIns.Work, "corrupt.bak");
+            File.WriteAllText(file, "not a backup");
+            string output;
+            Assert.NotEqual(0, StandIns.RunProgram(out output, "restore", file));
+            Assert.Contains("Error: restore on " + file + " failed", output);
+        }
+    }
+}
