@@ -136,6 +136,10 @@ namespace Tests
         public static void EndXsa()
         {
             new Agilent.SA.Utility.TermXsa(true);
+            for (int tries = 0; tries < 100 && RunningXsa().Any(); tries++)
+            {
+                Thread.Sleep(100);
+            }
             Assert.Empty(RunningXsa());
         }
 
@@ -266,7 +270,8 @@ namespace Tests
 
         public void Dispose()
         {
-            if (!Form.IsDisposed)
+            // Closed already, when the wizard exited.
+            if (Form.Visible)
             {
                 Form.Close();
             }

@@ -75,13 +75,14 @@ namespace Tests
             using (System.Diagnostics.Process xsa = StandIns.StartXsa())
             {
                 Func<string> prompt = StandIns.Answer("OK");
-                using (new Wizard(new DialogBackupRestoreAlignData()))
+                using (Wizard wizard = new Wizard(new DialogBackupRestoreAlignData()))
                 {
                     Assert.Contains("running", prompt());
                     Assert.True(xsa.HasExited);
                     Assert.Empty(StandIns.RunningXsa());
+                    wizard.Click("m_cancelButton");
                 }
-                Assert.NotEmpty(StandIns.RunningXsa());
+                Assert.Single(StandIns.RunningXsa());
                 StandIns.EndXsa();
             }
         }

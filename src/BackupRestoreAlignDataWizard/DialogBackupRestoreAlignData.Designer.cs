@@ -269,7 +269,7 @@ namespace BackupRestoreAlignDataWizard
             this.Controls.Add(this.m_backButton);
             this.Controls.Add(this.m_mainPanel);
             this.Name = "DialogBackupRestoreAlignData";
-            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.DialogBackupRestoreAlignData_FormClosed);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.DialogBackupRestoreAlignData_FormClosing);
             this.Load += new System.EventHandler(this.DialogBackupRestoreAlignData_Load);
             this.m_mainPanel.ResumeLayout(false);
             this.m_page3Panel.ResumeLayout(false);

@@ -602,9 +602,10 @@ namespace BackupRestoreAlignDataWizard
             }
         }
 
-        private void DialogBackupRestoreAlignData_FormClosed(object sender, FormClosedEventArgs e)
+        private void DialogBackupRestoreAlignData_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Restarts on every close, whether through Cancel, Finish or the window's close box.
+            // FormClosing, since under Mono Application.Exit raises it but not FormClosed.
             if (m_xsaWasRunning)
             {
                 StartXsa();
