@@ -20,9 +20,9 @@ namespace Tests
         {
             string output;
             Assert.Equal(0, StandIns.RunProgram(out output, "help"));
-            string[] lines = output.Trim().Split('\n');
-            Assert.Equal(3, lines.Length);
-            Assert.StartsWith("Usage:", lines[0]);
+            // Mono's X11 driver may warn on standard error before the usage lines.
+            Assert.Contains("Usage:", output);
+            Assert.Equal(3, output.Substring(output.IndexOf("Usage:")).Trim().Split('\n').Length);
         }
 
         [Fact]

@@ -108,8 +108,8 @@ namespace Tests
         {
             for (int tries = 0; ; tries++)
             {
-                Process[] found = Process.GetProcesses().Where(p => Is(p, LauncherUtils.ApplicationName)).ToArray();
-                if (tries == 100 || !found.Any(p => Is(p, ") Z ")))
+                Process[] found = Process.GetProcesses().Where(p => Holds(() => p.ProcessName, LauncherUtils.ApplicationName)).ToArray();
+                if (tries == 100 || !found.Any(p => Holds(() => File.ReadAllText("/proc/" + p.Id + "/stat"), ") Z ")))
                 {
                     return found;
                 }
@@ -118,14 +118,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// Whether the process's name, or its state in /proc, holds the text; false once it is gone.
+        /// Whether what is read of a process holds the text; false once the process is gone.
         /// </summary>
-        private static bool Is(Process process, string text)
+        private static bool Holds(Func<string> read, string text)
         {
             try
             {
-                return text.StartsWith(")") ? File.ReadAllText("/proc/" + process.Id + "/stat").Contains(text)
-                                            : process.ProcessName.Contains(text);
+                return read().Contains(text);
             }
             catch (Exception)
             {

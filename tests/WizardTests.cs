@@ -235,6 +235,32 @@ namespace Tests
         }
 
         [Fact]
+        public void ModelFallsBackToN9010AWhenMissingOrZero()
+        {
+            foreach (string model in new[] { "", "0" })
+            {
+                Environment.SetEnvironmentVariable("INSTRUMENT_MODEL_NUMBER", model);
+                // The numbers are kept for the process's lifetime, so they are read in a new domain.
+                AppDomain domain = AppDomain.CreateDomain("instrument", null, AppDomain.CurrentDomain.SetupInformation);
+                try
+                {
+                    domain.DoCallBack(ReadModelSerialNumbers);
+                    Assert.Equal("N9010A__", domain.GetData("numbers"));
+                }
+                finally
+                {
+                    AppDomain.Unload(domain);
+                    Environment.SetEnvironmentVariable("INSTRUMENT_MODEL_NUMBER", "N9020B");
+                }
+            }
+        }
+
+        private static void ReadModelSerialNumbers()
+        {
+            AppDomain.CurrentDomain.SetData("numbers", BackupRestoreAlignDataUtil.GetModelSerialNumbers());
+        }
+
+        [Fact]
         public void SerialNumberInFileIsTheBackupsOrMarksAMissingFile()
         {
             string file = MakeBackup("OTHER2", "align data A");
