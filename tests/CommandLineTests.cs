@@ -44,7 +44,6 @@ namespace Tests
             Assert.True(StandIns.RunProgram(out output, "restore", file) == 0, output);
             Assert.Equal("BoxSerialNumber=" + StandIns.Serial + "\nalign data A", File.ReadAllText(_standIns.DataFile));
             Assert.Single(StandIns.RunningXsa());
-            StandIns.EndXsa();
         }
 
         [Fact]

@@ -46,7 +46,7 @@ namespace Tests
         /// </summary>
         private static void SetWorkingPath(object path)
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Agilent\IACUI"))
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(RegistryKeys.IACUIPath.Substring(@"HKEY_LOCAL_MACHINE\".Length)))
             {
                 key.SetValue("WorkingAlignDataPath", path);
                 key.Flush();

@@ -20,15 +20,20 @@ namespace Tests
             StandIns.EndXsa();
         }
 
-        /// <summary>
-        /// A backup of CurrentPhysics holding this serial and content, alone in the save location.
-        /// </summary>
-        private string MakeBackup(string serial, string content)
+        private static void ClearSaveLocation()
         {
             if (Directory.Exists(SaveLocation))
             {
                 Directory.Delete(SaveLocation, true);
             }
+        }
+
+        /// <summary>
+        /// A backup of CurrentPhysics holding this serial and content, alone in the save location.
+        /// </summary>
+        private string MakeBackup(string serial, string content)
+        {
+            ClearSaveLocation();
             string file = Path.Combine(SaveLocation, "saved.bak");
             _standIns.SetData(serial, content);
             new BackupRestoreAlignDataUtil().Backup(file);
@@ -83,7 +88,6 @@ namespace Tests
                     wizard.Click("m_cancelButton");
                 }
                 Assert.Single(StandIns.RunningXsa());
-                StandIns.EndXsa();
             }
         }
 
@@ -98,17 +102,13 @@ namespace Tests
                 Assert.False(xsa.HasExited);
                 wizard.Dispose();
                 Assert.Single(StandIns.RunningXsa());
-                StandIns.EndXsa();
             }
         }
 
         [Fact]
         public void BackupCreatesTheMissingFolderAndWritesTheFileAndItsXml()
         {
-            if (Directory.Exists(SaveLocation))
-            {
-                Directory.Delete(SaveLocation, true);
-            }
+            ClearSaveLocation();
             _standIns.SetData(StandIns.Serial, "align data A");
             using (Wizard wizard = new Wizard(new DialogBackupRestoreAlignData()))
             {
@@ -231,7 +231,6 @@ namespace Tests
                 Assert.Equal("Alignment data restored successfully!", wizard.Output);
             }
             Assert.Equal("BoxSerialNumber=" + StandIns.Serial + "\nalign data A", File.ReadAllText(_standIns.DataFile));
-            StandIns.EndXsa();
         }
 
         [Fact]

@@ -60,11 +60,7 @@ namespace SqlPhysics
                 {
                     return Tokens.Error(e.Number, e.Message);
                 }
-                catch (IOException e)
-                {
-                    return Tokens.Error(3201, "Operating system error: " + e.Message);
-                }
-                catch (UnauthorizedAccessException e)
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                 {
                     return Tokens.Error(3201, "Operating system error: " + e.Message);
                 }
