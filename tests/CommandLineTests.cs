@@ -1,4 +1,5 @@
 using System.IO;
+using Agilent.SA.IACUI;
 using Xunit;
 
 namespace Tests
@@ -54,6 +55,16 @@ namespace Tests
             string output;
             Assert.NotEqual(0, StandIns.RunProgram(out output, "restore", file));
             Assert.Contains("Error: restore on " + file + " failed", output);
+
+            // A backup without the VersionInformation row fails after the drop, on a first restore.
+            File.WriteAllText(_standIns.DataFile, "align data without a serial");
+            new BackupRestoreAlignDataUtil().Backup(file);
+            _standIns.SetData(StandIns.Serial, "align data B");
+            File.Delete(_standIns.AlignFolder + "XSADatabase.bak");
+            File.Delete(_standIns.AlignFolder + "XSADatabase.bak.tmp");
+            Assert.NotEqual(0, StandIns.RunProgram(out output, "restore", file));
+            Assert.Contains("Invalid object name", output);
+            Assert.True(File.Exists(_standIns.AlignFolder + "XSADatabase.bak"));
         }
     }
 }

@@ -206,14 +206,20 @@ namespace Tests
             string file = Path.Combine(_standIns.Work, "corrupt.bak");
             File.WriteAllText(file, "not a backup");
             _standIns.SetData(StandIns.Serial, "align data B");
+            // The current data can't be saved first either: the user is told why and goes on.
+            string savedData = _standIns.AlignFolder + "tmp.bak";
+            Directory.CreateDirectory(savedData);
             using (Wizard wizard = new Wizard(new DialogBackupRestoreAlignData()))
             {
                 wizard.GoToPathPage(false);
                 wizard.Path = file;
                 wizard.Next();
+                Func<string> query = StandIns.Answer("OK");
                 wizard.Next();
+                Assert.Contains("The current alignment data could not be backed up.\nBackup alignment data command failed", query());
                 Assert.Equal("Failed to restore alignment data.", wizard.Output);
             }
+            Directory.Delete(savedData);
             Assert.Equal("BoxSerialNumber=" + StandIns.Serial + "\nalign data B", File.ReadAllText(_standIns.DataFile));
         }
 
@@ -231,6 +237,8 @@ namespace Tests
                 Assert.Equal("Alignment data restored successfully!", wizard.Output);
             }
             Assert.Equal("BoxSerialNumber=" + StandIns.Serial + "\nalign data A", File.ReadAllText(_standIns.DataFile));
+            // It was not running, so closing the wizard does not start it.
+            Assert.Empty(StandIns.RunningXsa());
         }
 
         [Fact]

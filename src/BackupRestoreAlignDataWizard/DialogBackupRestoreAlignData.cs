@@ -60,7 +60,6 @@ namespace BackupRestoreAlignDataWizard
         public DialogBackupRestoreAlignData(string filename)
         {
             IsXsaRunningGUI();
-            m_xsaWasRunning = true;
 
             InitializeComponent();
             m_backupRestoreAlignDataUtil = new BackupRestoreAlignDataUtil();
@@ -230,6 +229,8 @@ namespace BackupRestoreAlignDataWizard
                         catch(Exception ex)
                         {
                             QueryUser queryUI = new QueryUser();
+                            queryUI.Message = "The current alignment data could not be backed up." + Environment.NewLine + ex.Message;
+                            queryUI.Query = "Would you like to restore anyway?";
                             if (queryUI.ShowDialog(this) == DialogResult.Cancel)
                             {
                                 throw new Exception("User aborted the restore process", ex);
@@ -570,9 +571,16 @@ namespace BackupRestoreAlignDataWizard
             foreach (Process p in ps)
             {
                 // Substring match, so any process whose name contains this text counts as running.
-                if (p.ProcessName.Contains("Agilent.SA.xSA"))
+                // Under Mono, a process that ended after the list was taken has no name to read.
+                try
                 {
-                    return true;
+                    if (p.ProcessName.Contains("Agilent.SA.xSA"))
+                    {
+                        return true;
+                    }
+                }
+                catch (InvalidOperationException)
+                {
                 }
             }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using Agilent.SA.SystemInternal;
@@ -17,20 +18,20 @@ namespace Agilent.SA.IACUI
     public class BackupRestoreAlignDataUtil
     {
         /// <summary>
-        /// Connection to database
+        /// Connection to database. The login comes from the application's settings.
         /// </summary>
-        private const string _connectionStringX64 = "Persist Security Info = False;" +
+        private static readonly string _connectionStringX64 = "Persist Security Info = False;" +
                                                "Integrated Security   = False;" +
                                                "server                = .\\sqlphysics;" +
-                                               "user id               = PhysicsDeveloper;" +
-                                               "password              = <password>;" +
+                                               "user id               = " + ConfigurationManager.AppSettings["PhysicsUserId"] + ";" +
+                                               "password              = " + ConfigurationManager.AppSettings["PhysicsPassword"] + ";" +
                                                "TimeOut               = 10";
 
-        private const string _connectionStringXP = "Persist Security Info = False;" +
+        private static readonly string _connectionStringXP = "Persist Security Info = False;" +
                                                     "Integrated Security   = False;" +
                                                     "server                = .\\sqlphysics;" +
-                                                    "user id               = PhysicsDeveloper;" +
-                                                    "password              = <password>;" +
+                                                    "user id               = " + ConfigurationManager.AppSettings["PhysicsUserId"] + ";" +
+                                                    "password              = " + ConfigurationManager.AppSettings["PhysicsPassword"] + ";" +
                                                     "TimeOut               = 10;";
 
         private SqlConnection _conn;
@@ -53,6 +54,11 @@ namespace Agilent.SA.IACUI
             if(!ok || _path == string.Empty || !Directory.Exists(_path))
             {
                 _path = @"E:\aligndatastorage\";
+            }
+            else if (!_path.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            {
+                // File names are joined straight onto this path.
+                _path += Path.DirectorySeparatorChar;
             }
             return _path;
         }
@@ -192,11 +198,14 @@ namespace Agilent.SA.IACUI
                     }
                     catch(Exception ex)// unable to restore, restore the database from the temp backup so users can continue to measure current data
                     {
-                        // Puts the previous working backup back in place; File.Copy throws if no
-                        // .tmp copy exists, for example when the restore file was the working
-                        // backup itself.
-                        DeleteFile(_backupFilename);
-                        File.Copy(_backupFilename + ".tmp", _backupFilename);
+                        // Puts the previous working backup back in place, if there is a .tmp
+                        // copy; there is none on the first restore, or when the restore file was
+                        // the working backup itself.
+                        if (File.Exists(_backupFilename + ".tmp"))
+                        {
+                            DeleteFile(_backupFilename);
+                            File.Copy(_backupFilename + ".tmp", _backupFilename);
+                        }
 
                         try
                         {
@@ -335,8 +344,8 @@ namespace Agilent.SA.IACUI
             {
                 DeleteFile(finalBackup);
                 string fbBackupDir = Path.GetDirectoryName(finalBackup);
-                // Access is widened only on a newly created directory; existing directories keep
-                // their permissions.
+                // Every user may read the backups in a newly created directory; existing
+                // directories keep their permissions.
                 if(!Directory.Exists(fbBackupDir))
                 {
                     Directory.CreateDirectory(fbBackupDir);
@@ -346,7 +355,7 @@ namespace Agilent.SA.IACUI
                         fbBackupDirInfo.Attributes = fbBackupDirInfo.Attributes & ~FileAttributes.ReadOnly;
                         DirectorySecurity fbBackupDirAcl = fbBackupDirInfo.GetAccessControl();
                         fbBackupDirAcl.AddAccessRule(new FileSystemAccessRule("everyone",
-                                                                              FileSystemRights.FullControl,
+                                                                              FileSystemRights.ReadAndExecute,
                                                                               InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                                                                               PropagationFlags.NoPropagateInherit,
                                                                               AccessControlType.Allow));
