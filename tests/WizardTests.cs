@@ -209,17 +209,24 @@ namespace Tests
             // The current data can't be saved first either: the user is told why and goes on.
             string savedData = _standIns.AlignFolder + "tmp.bak";
             Directory.CreateDirectory(savedData);
-            using (Wizard wizard = new Wizard(new DialogBackupRestoreAlignData()))
+            try
             {
-                wizard.GoToPathPage(false);
-                wizard.Path = file;
-                wizard.Next();
-                Func<string> query = StandIns.Answer("OK");
-                wizard.Next();
-                Assert.Contains("The current alignment data could not be backed up.\nBackup alignment data command failed", query());
-                Assert.Equal("Failed to restore alignment data.", wizard.Output);
+                using (Wizard wizard = new Wizard(new DialogBackupRestoreAlignData()))
+                {
+                    wizard.GoToPathPage(false);
+                    wizard.Path = file;
+                    wizard.Next();
+                    Func<string> query = StandIns.Answer("OK");
+                    wizard.Next();
+                    Assert.Contains("The current alignment data could not be backed up.\nBackup alignment data command failed", query());
+                    Assert.Equal("Failed to restore alignment data.", wizard.Output);
+                }
             }
-            Directory.Delete(savedData);
+            finally
+            {
+                // Left in place, it would bring up the query in every later restore.
+                Directory.Delete(savedData);
+            }
             Assert.Equal("BoxSerialNumber=" + StandIns.Serial + "\nalign data B", File.ReadAllText(_standIns.DataFile));
         }
 
