@@ -198,18 +198,18 @@ namespace BackupRestoreAlignDataWizard
                 m_nextButton.Enabled = false;
                 if (m_backupRadioButton.Checked)
                 {
-                    bool success = false;
+                    bool failed = false;
                     try
                     {
                         m_backupRestoreAlignDataUtil.Backup(m_page3PathBox.Text);
                     }
                     catch (Exception ex)
                     {
-                        success = true;
+                        failed = true;
                         m_outputBox.Text = "Failed to back up alignment data." + Environment.NewLine + ex.Message;
                         MessageLogger.Instance.PublishData("Failed to back up alignment data: " + ex.Message, EventLogEntryType.Error);
                     }
-                    if (!success)
+                    if (!failed)
                     {
                         m_outputBox.Text = "Alignment data backed up successfully!";
                     }
