@@ -339,8 +339,8 @@ namespace BackupRestoreAlignDataWizard
                 }
             }
             // not anywhere else, so the alignment data goes in the user's My Documents
-            string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            return Path.Combine(desktopPath, "AlignmentBackups" + Path.DirectorySeparatorChar);
+            string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            return Path.Combine(documentsPath, "AlignmentBackups" + Path.DirectorySeparatorChar);
         }
 
         private void SetFileDialogProperties()
@@ -594,9 +594,9 @@ namespace BackupRestoreAlignDataWizard
 
         private void StartXsa()
         {
-            LauncherUtils l = new LauncherUtils();
-            l.RunSA(new LauncherUtils.CmdLineArgs(new string[] { "-s" }), 0, null);
-            l.Dispose();
+            LauncherUtils launcher = new LauncherUtils();
+            launcher.RunSA(new LauncherUtils.CmdLineArgs(new string[] { "-s" }), 0, null);
+            launcher.Dispose();
         }
 
         /// <summary>

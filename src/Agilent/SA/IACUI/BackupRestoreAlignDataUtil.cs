@@ -49,18 +49,18 @@ namespace Agilent.SA.IACUI
         /// <returns>The path to use as the working align data path</returns>
         private static string GetWorkingAlignDataPath()
         {
-            string _path = "";
-            var ok = RegHelper.TryGetKeyValue<string>(RegistryKeys.IACUIPath, "WorkingAlignDataPath", out _path);
-            if(!ok || _path == string.Empty || !Directory.Exists(_path))
+            string path = "";
+            var ok = RegHelper.TryGetKeyValue<string>(RegistryKeys.IACUIPath, "WorkingAlignDataPath", out path);
+            if(!ok || path == string.Empty || !Directory.Exists(path))
             {
-                _path = @"E:\aligndatastorage\";
+                path = @"E:\aligndatastorage\";
             }
-            else if (!_path.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            else if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 // File names are joined straight onto this path.
-                _path += Path.DirectorySeparatorChar;
+                path += Path.DirectorySeparatorChar;
             }
-            return _path;
+            return path;
         }
 
         /// <summary>
