@@ -21,7 +21,7 @@ namespace BackupRestoreAlignDataWizard
 
         private void m_okButton_Click(object sender, EventArgs e)
         {
-            Agilent.SA.Utility.TermXsa termXsa = new Agilent.SA.Utility.TermXsa(true);
+            new Agilent.SA.Utility.TermXsa(true);
             this.DialogResult = DialogResult.OK;
         }
 

@@ -326,7 +326,7 @@ namespace BackupRestoreAlignDataWizard
         private string GetSaveLocation()
         {
             // look for drive on machine with label CAL_BACKUP
-            if ((CpuType) WMIQuery.Instance.GetCpuType() >= CpuType.SandyBridge || WMIQuery.Instance.GetCpuType() == CpuType.Unknown)
+            if (WMIQuery.Instance.GetCpuType() >= CpuType.SandyBridge || WMIQuery.Instance.GetCpuType() == CpuType.Unknown)
             {
                 foreach (DriveInfo drive in WMIQuery.Instance.RemovableDrives())
                 {
@@ -589,7 +589,7 @@ namespace BackupRestoreAlignDataWizard
 
         private void KillXsa()
         {
-            Agilent.SA.Utility.TermXsa termXsa = new Agilent.SA.Utility.TermXsa(true);
+            new Agilent.SA.Utility.TermXsa(true);
         }
 
         private void StartXsa()

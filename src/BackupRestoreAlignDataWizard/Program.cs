@@ -52,7 +52,7 @@ namespace BackupRestoreAlignDataWizard
                     else
                     {
                         // The constructor does all the work; the form is never shown or run.
-                        DialogBackupRestoreAlignData passedData = new DialogBackupRestoreAlignData(args[0], args[1]);
+                        new DialogBackupRestoreAlignData(args[0], args[1]);
                     }
                 }
             }
