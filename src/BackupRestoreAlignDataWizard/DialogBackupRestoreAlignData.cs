@@ -189,7 +189,7 @@ namespace BackupRestoreAlignDataWizard
 
             // final one means we don't need to set enabled/visible properties differently--we specified them properly in the IDE
             // we already know where to find the alignment data, and we know the available resources
-            if (m_currentPage == 4 && m_nextButton.Text != "Finish")
+            if (m_currentPage == c_numPages && m_nextButton.Text != "Finish")
             {
                 // All buttons stay disabled until the operation ends, so it can't be started twice
                 // or left halfway.
